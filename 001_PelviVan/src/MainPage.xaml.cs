@@ -27,7 +27,7 @@ namespace PelviVan
         {
             InitializeComponent();
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionTrapper;
-            RollbarLocator.RollbarInstance.Configure(new RollbarConfig("YOUR_ROLLBAR_ACCESS_TOKEN"));
+            RollbarLocator.RollbarInstance.Configure(new RollbarLoggerConfig("YOUR_ROLLBAR_ACCESS_TOKEN"));
             RollbarLocator.RollbarInstance.Info("Rollbar is configured properly.");
 
             if (FirstRun)
@@ -151,7 +151,7 @@ namespace PelviVan
             await DisplayAlert("Tour", "Feature not yet implemeted.", "OK");
         }
 
-        private static string[] inputURLs()
+        internal static string[] inputURLs()
         {
             string ForgeAddress = Preferences.Get(nameof(Settings.ForgeAddress), "");
             string ForgePort = Preferences.Get(nameof(Settings.ForgePort), "");

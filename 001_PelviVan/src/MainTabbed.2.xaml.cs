@@ -104,7 +104,7 @@ namespace PelviVan
                 SelectionMode = ListViewSelectionMode.Single,
                 GroupShortNameBinding = new Binding("ShortName")
             };
-            lstView.ItemTapped += Handle_ItemTapped;
+            lstView.ItemTapped += SHOW_PLAYER;
             Grid.SetRow(lstView, 3);
 
             List_StatusText = new Label
@@ -141,15 +141,8 @@ namespace PelviVan
                 Content = List_MainGrid
             };
 
-            var groupHeaderLoader = new GroupHeaderTemplateLoader { root = this };
-            var groupHeaderTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-            groupHeaderLoader.parentValues = new object[] { groupHeaderTemplate, lstView, List_MainGrid, List_ListView, this };
-            lstView.GroupHeaderTemplate = groupHeaderTemplate;
-
-            var itemLoader = new ItemTemplateLoader { root = this };
-            var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
-            itemLoader.parentValues = new object[] { itemTemplate, lstView, List_MainGrid, List_ListView, this };
-            lstView.ItemTemplate = itemTemplate;
+            lstView.GroupHeaderTemplate = CreateLongNameItemTemplate();
+            lstView.ItemTemplate = CreateCameraItemTemplate();
 
             Children.Add(List_ListView);
 

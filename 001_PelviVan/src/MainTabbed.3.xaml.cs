@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MapsuiTutorial.DataProvider;
-using Mapsui.Projection;
 using Xamarin.Essentials;
 using System.Data;
 using Rollbar;
@@ -244,7 +242,7 @@ namespace PelviVan
 
                 // Identifies Actual Stream URL
                 var Connect = Tuple.Create(false, 0, 0, "");
-                dataSet = JsonConvert.DeserializeObject<DataSet>(Connect_API(inputURLs()).Item4);
+                dataSet = JsonConvert.DeserializeObject<DataSet>(Connect_API(MainPage.inputURLs()).Item4);
 
                 DataTable dtTable = dataSet.Tables["Cameras"];
                 int count = 1;

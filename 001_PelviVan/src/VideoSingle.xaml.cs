@@ -18,14 +18,9 @@ using Newtonsoft.Json;
 using LibVLCSharp.Shared;
 
 // Mapsui
-using Mapsui.Layers;
-using Mapsui.Projection;
-using Mapsui.Utilities;
 using Mapsui.UI.Forms;
 using Mapsui;
-using Mapsui.Geometries;
 using Mapsui.Styles;
-using Mapsui.Widgets;
 using System.Reflection;
 using Mapsui.UI;
 

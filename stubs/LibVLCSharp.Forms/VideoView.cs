@@ -1,0 +1,19 @@
+// Stand-in for LibVLCSharp.Forms' VideoView (the video renderer, not served): a Forms View that
+// holds the MediaPlayer; the real LibVLCSharp MediaPlayer does the playing.
+using LibVLCSharp.Shared;
+using Xamarin.Forms;
+
+namespace LibVLCSharp.Forms.Shared
+{
+    public class VideoView : View
+    {
+        public static readonly BindableProperty MediaPlayerProperty =
+            BindableProperty.Create(nameof(MediaPlayer), typeof(MediaPlayer), typeof(VideoView));
+
+        public MediaPlayer MediaPlayer
+        {
+            get => (MediaPlayer)GetValue(MediaPlayerProperty);
+            set => SetValue(MediaPlayerProperty, value);
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -45,7 +46,15 @@ namespace PelviVan
                     using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                     {
                         var json = reader.ReadToEnd();
+                        foreach (var setting in JsonConvert.DeserializeObject<Dictionary<string, object>>(json))
+                        {
+                            if (setting.Value is bool value)
+                                Preferences.Set(setting.Key, value);
+                            else
+                                Preferences.Set(setting.Key, setting.Value?.ToString());
+                        }
                     }
+                    Navigation.PopModalAsync();
 				}
 
 				// WebExceptions for: "Protocol Error", "File Not Found", "Internal Server Error", "Connection Timeout", "Bad Request", "Service Unavailable", "Access Forbidden" and standard exceptiosn report as alerts.

@@ -115,16 +115,15 @@ namespace PelviVan
 
                 case SwipeDirection.Left:
 
-                    // Post-decrement: the value stored is the id before the change, and
-                    // listID_reloader ends one lower. Example: with listID_reloader 3, "3" is
-                    // stored and the field becomes 2.
-                    Preferences.Set("VideoID", (listID_reloader--).ToString());
+                    // Pre-decrement: the value stored is the id after the change. Example: with
+                    // listID_reloader 3, the field becomes 2 and "2" is stored.
+                    Preferences.Set("VideoID", (--listID_reloader).ToString());
 
                     DataTable dtCams = dataSet.Tables["Cameras"];
                     int counter = 0;
 
-                    // Reads back the value just stored, so after the subtraction below, id 3 gives
-                    // index 2, the third row counted from 0.
+                    // Reads back the value just stored, so after the subtraction below, id 2 gives
+                    // index 1, the second row counted from 0.
                     int counterVideoID = Convert.ToInt32(Preferences.Get("VideoID", ""));
 
                     counterVideoID = counterVideoID - 1;
@@ -216,16 +215,16 @@ namespace PelviVan
 
                     Console.WriteLine("Navigation.ModalStack  PopModal ===> {0}", Application.Current.MainPage.Navigation.ModalStack.Count);
 
-                    // Post-increment: the stored id is the value before the change. Example:
-                    // listID_reloader 3 stores "3", the field becomes 4, and +1 below selects
-                    // index 4, the fifth row counted from 0.
-                    Preferences.Set("VideoID", (listID_reloader++).ToString());
+                    // Pre-increment: the stored id is the value after the change. Example:
+                    // listID_reloader 3 becomes 4, "4" is stored, and -1 below selects
+                    // index 3, the fourth row counted from 0.
+                    Preferences.Set("VideoID", (++listID_reloader).ToString());
 
 
                     DataTable dtCams2 = dataSet.Tables["Cameras"];
 
                     int counterVideoID2 = Convert.ToInt32(Preferences.Get("VideoID", ""));
-                    counterVideoID2 = counterVideoID2 + 1;
+                    counterVideoID2 = counterVideoID2 - 1;
 
 
                     int counter2 = 0;
@@ -352,7 +351,7 @@ namespace PelviVan
                 int counterVideoID = Convert.ToInt32(Preferences.Get("VideoID", ""));
 
                 // Here rows are counted from 1, so VideoID "3" selects the third row. The swipe
-                // handlers count from 0 instead.
+                // handlers count from 0 and subtract one from VideoID to match.
                 int counter = 1;
                 string Name = "";
                 string URLVideo = "";

@@ -187,7 +187,7 @@ namespace Xamarin.Forms.Platform.Android
             return await response.Content.ReadAsStreamAsync();
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -207,6 +207,29 @@ namespace Xamarin.Forms.Platform.Android
             new SizeRequest(new Size(0, 0));
 
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+
+        /// <summary>The app's own storage (Forms keeps its image cache there): a folder under the temp folder.</summary>
+        class AppStore : IIsolatedStorageFile
+        {
+            static readonly string Root = Path.Combine(Path.GetTempPath(), "pelvivan-app-store");
+
+            static string Full(string path) => Path.Combine(Root, path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) =>
+                Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(Full(path)));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+                Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
+        }
 
         class TimerTicker : Ticker
         {

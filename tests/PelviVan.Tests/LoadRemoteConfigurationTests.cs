@@ -1,0 +1,51 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PelviVan.Tests
+{
+    public class LoadRemoteConfigurationTests : AppTest
+    {
+        MainTabbed OpenFromTheSettingsTab(out LoadRemoteConfiguration page)
+        {
+            SeedSettings();
+            var main = Launch();
+            Click(main.Children[2], "Load Remote Configuration");
+            page = Assert.IsType<LoadRemoteConfiguration>(Top);
+            return main;
+        }
+
+        [Fact]
+        public void StoresTheServedSettingsClosesAndTheTabShowsThem()
+        {
+            var main = OpenFromTheSettingsTab(out var page);
+
+            page.FindByName<Entry>("MediaRouterAddress").Text = "127.0.0.1:" + HttpsPort;
+            Click(page, "Load Configuration File");
+
+            Assert.Equal("8080", Preferences.Get("ForgePort", ""));
+            Assert.Equal("operator", Preferences.Get("Username", ""));
+            Assert.True(Preferences.Get("Stretch", false));
+            Assert.False(Preferences.Get("UsageStats", true));
+            Assert.Same(Application.Current.MainPage, Top);
+            Assert.Equal("operator", Field<Entry>(main, "Username").Text);
+            Assert.True(Field<Switch>(main, "Stretch").IsToggled);
+        }
+
+        [Fact]
+        public void NothingServedAlertsProtocolErrorAndAnEmptyAddressStoresNothing()
+        {
+            OpenFromTheSettingsTab(out var page);
+            var address = page.FindByName<Entry>("MediaRouterAddress");
+
+            address.Text = "127.0.0.1:" + HttpsPort + "/media";
+            Click(page, "Load Configuration File");
+            address.Text = "";
+            Click(page, "Load Configuration File");
+
+            Assert.Equal("Protocol Error", Assert.Single(Alerts).Title);
+            Assert.Equal("admin", Preferences.Get("Username", "admin"));
+            Assert.Same(page, Top);
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using LibVLCSharp.Forms.Shared;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PelviVan.Tests
+{
+    public class VideoSingleTests : AppTest
+    {
+        /// <summary>Save on the main screen's settings tab opens MainPage; a tap on the third camera opens VideoSingle.</summary>
+        static VideoSingle OpenOnTheThirdCamera()
+        {
+            SeedSettings();
+            Click(Launch().Children[2], "Save");
+            ((MainPage)Top).FindByName<ListView>("lstView").NotifyRowTapped(0, 2);
+            return Assert.IsType<VideoSingle>(Top);
+        }
+
+        [Fact]
+        public void PlaysTheChosenCameraAndSwipesMoveOneCameraAtATime()
+        {
+            var page = OpenOnTheThirdCamera();
+            var video = page.FindByName<VideoView>("VideoViewSingle");
+            var status = page.FindByName<Label>("StatusText");
+
+            Assert.EndsWith("cam=3", video.MediaPlayer.Media.Mrl);
+            Assert.Equal("Loading: Cam 3 - Desc 3", status.Text);
+            Assert.Equal("guid-3", page.FindByName<Label>("GuidText").Text);
+            WaitFor(() => !status.IsVisible);
+
+            foreach (var (direction, camera) in new[] { (SwipeDirection.Left, "2"), (SwipeDirection.Right, "3"), (SwipeDirection.Right, "4") })
+            {
+                Swipe(video, direction);
+                Assert.EndsWith("cam=" + camera, video.MediaPlayer.Media.Mrl);
+                Assert.Equal(camera, Preferences.Get("VideoID", ""));
+            }
+            Assert.Equal("Loading: Cam 4 - Desc 4", status.Text);
+            WaitFor(() => !status.IsVisible);
+
+            var topRow = page.FindByName<RowDefinition>("TopOptionGrid");
+            Swipe(video, SwipeDirection.Down);
+            Assert.Equal(26, topRow.Height.Value);
+            Swipe(video, SwipeDirection.Up);
+            Assert.Equal(0, topRow.Height.Value);
+        }
+
+        [Fact]
+        public void ButtonsAlertAndGoFullScreenAndLeavingFreesThePlayer()
+        {
+            var page = OpenOnTheThirdCamera();
+
+            Click(page, "Snapshot");
+            Click(page, "2x2 Grid");
+            Click(page, "Full Screen");
+
+            Assert.Equal(new[] { "Snapshot", "2x2 Grid" }, System.Linq.Enumerable.Select(Alerts, a => a.Title));
+            Assert.All(Alerts, a => Assert.Equal("Next update...", a.Message));
+            Assert.False(NavigationPage.GetHasNavigationBar(page));
+
+            Application.Current.MainPage.Navigation.PopModalAsync();
+
+            Assert.IsType<MainPage>(Top);
+            Assert.Null(page.FindByName<VideoView>("VideoViewSingle").MediaPlayer);
+        }
+    }
+}

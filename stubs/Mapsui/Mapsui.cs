@@ -24,15 +24,13 @@ namespace Mapsui.Styles
 
     public class Offset
     {
+        readonly double x, y;
+
         public Offset(double x, double y)
         {
-            X = x;
-            Y = y;
+            this.x = x;
+            this.y = y;
         }
-
-        public double X { get; }
-
-        public double Y { get; }
     }
 
     public class BitmapRegistry

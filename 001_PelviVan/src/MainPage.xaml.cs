@@ -16,7 +16,7 @@ namespace PelviVan
     public partial class MainPage : ContentPage
     {
         public ObservableCollection<string> Items { get; set; }
-        ObservableCollection<GroupedCamModelx> grouped { get; set; }
+        ObservableCollection<GroupedCamModel> grouped { get; set; }
         public static bool FirstRun
         {
             get => Preferences.Get(nameof(FirstRun), true);
@@ -68,22 +68,22 @@ namespace PelviVan
                     var ds = JsonConvert.DeserializeObject<DataSet>(result.Item4);
                     var dt = ds.Tables["Cameras"];
 
-                    grouped = new ObservableCollection<GroupedCamModelx>();
+                    grouped = new ObservableCollection<GroupedCamModel>();
 
-                    GroupedCamModelx StaticList = new GroupedCamModelx
+                    GroupedCamModel StaticList = new GroupedCamModel
                     {
                         LongName = "Static Cameras",
                         ShortName = "static",
                     };
 
 
-                    GroupedCamModelx PtzList = new GroupedCamModelx
+                    GroupedCamModel PtzList = new GroupedCamModel
                     {
                         LongName = "PTZ Cameras",
                         ShortName = "ptz",
                     };
 
-                    PtzList.Add(new CamModelx
+                    PtzList.Add(new CamModel
                     {
                         Name = "None Available",
                         IsOnline = false,
@@ -96,7 +96,7 @@ namespace PelviVan
 
                     foreach (DataRow row in dt.Rows)
                     {
-                        StaticList.Add(new CamModelx
+                        StaticList.Add(new CamModel
                         {
                             Name = row["Name"].ToString() + " : " + row["Description"].ToString(),
                             GUID = row["GUID"].ToString(),

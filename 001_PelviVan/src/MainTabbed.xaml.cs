@@ -87,6 +87,12 @@ namespace PelviVan
 			List_VideoViewSingle.MediaPlayer.Playing += _mediaPlayer_Playing;
 
 			try {
+				if (Preferences.Get("IgnoreCert", true)){
+					ServicePointManager.ServerCertificateValidationCallback = (e, a, b, c) => true;
+				}
+				else {
+					ServicePointManager.ServerCertificateValidationCallback = null;
+				}
 				var result = Connect_API(MainPage.inputURLs());
 				if (result.Item4.Length < 20){
 					DisplayAlert("Unable to Connect", "Currently unable to connect to internal or external address.", "OK");

@@ -30,6 +30,25 @@ namespace PelviVan.Tests
         }
 
         [Fact]
+        public void ASelfSignedHttpsForgeIsListedOnlyWhenIgnoreCertIsOn()
+        {
+            SeedSettings(FreePort());
+            Preferences.Set("ExternalPort", HttpsPort.ToString());
+            Preferences.Set("ExternalHTTPS", true);
+            Preferences.Set("IgnoreCert", false);
+
+            Launch();
+
+            Assert.Equal("Unable to Connect", Assert.Single(Alerts).Title);
+
+            Alerts.Clear();
+            Preferences.Set("IgnoreCert", true);
+
+            Assert.Equal("Cam 4 : Desc 4", Rows(Field<ListView>(Launch(), "lstView"))[4]);
+            Assert.Empty(Alerts);
+        }
+
+        [Fact]
         public void TapPlaysTheCameraAndSwipesMoveAndHideTheButtons()
         {
             SeedSettings();

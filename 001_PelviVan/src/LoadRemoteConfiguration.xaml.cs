@@ -58,7 +58,7 @@ namespace PelviVan
 				}
 
 				// WebExceptions for: "Protocol Error", "File Not Found", "Internal Server Error", "Connection Timeout", "Bad Request", "Service Unavailable", "Access Forbidden" and standard exceptiosn report as alerts.
-				catch (WebException e) when (e.Status == WebExceptionStatus.ProtocolError)
+				catch (WebException e) when (e.Status == WebExceptionStatus.ProtocolError && (e.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
 				{
                     DisplayAlert("Protocol Error", e.ToString(), "OK");
 					Console.WriteLine(e);
@@ -100,19 +100,24 @@ namespace PelviVan
 					Console.WriteLine(e);
 				}
 
-				// specific for windows certificate errors.
+				// specific for windows certificate errors; any other failure alerts with its status.
 				catch (WebException e)
 				{
 					if (e.Status == WebExceptionStatus.TrustFailure)
 					{
                         DisplayAlert("Invalid Certificate", "To override, select ignore certificate errors.", "OK");
 					}
+					else
+					{
+                        DisplayAlert(e.Status.ToString(), e.ToString(), "OK");
+					}
 				}
 
-				// all other exceptions, write to console.
+				// all other exceptions, write to console and alert.
 				catch (Exception exc)
 				{
 					Console.WriteLine(exc);
+                    DisplayAlert("Error", exc.ToString(), "OK");
 				}
             }
 }

@@ -26,6 +26,7 @@ namespace PelviVan
         public MainPage()
         {
             InitializeComponent();
+            AppDomain.CurrentDomain.UnhandledException -= UnhandledExceptionTrapper;
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionTrapper;
             RollbarLocator.RollbarInstance.Configure(new RollbarLoggerConfig("YOUR_ROLLBAR_ACCESS_TOKEN"));
             RollbarLocator.RollbarInstance.Info("Rollbar is configured properly.");
@@ -36,6 +37,7 @@ namespace PelviVan
                 DisplayAlert("New User", "Please configure your Contoso Forge or Contoso Media Router in the settings page to get started.", "OK");
                 Navigation.PushModalAsync(new Settings());
             }
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 var result = Tuple.Create(false, 0, 0, "");
 
@@ -46,7 +48,7 @@ namespace PelviVan
                     List<string> names = new List<string>();
 
 
-                    bool ignorecert = Preferences.Get(nameof(Settings.IgnoreCert), true);
+                    bool ignorecert = Preferences.Get(nameof(Settings.IgnoreCert), false);
 
                     if (ignorecert == true)
                     {
@@ -57,7 +59,7 @@ namespace PelviVan
                         ServicePointManager.ServerCertificateValidationCallback = null;
                     }
 
-                    result = Connect_API(inputURLs());
+                    result = await System.Threading.Tasks.Task.Run(() => Connect_API(inputURLs()));
 
                     if (result.Item4.Length < 20)
                     {
@@ -116,7 +118,7 @@ namespace PelviVan
                     DisplayAlert("Error.", f.ToString(), "Ok.");
                     RollbarLocator.RollbarInstance.AsBlockingLogger(TimeSpan.FromSeconds(1)).Error(f);
                 }
-            }
+            });
         }
 
         
@@ -138,7 +140,8 @@ namespace PelviVan
 
         private async void Button_Refresh(object sender, EventArgs e)
         {
-            await Navigation.PushModalAsync(new MainPage());
+            await Navigation.PopModalAsync();
+            await Application.Current.MainPage.Navigation.PushModalAsync(new MainPage());
         }
 
         private async void Button_Settings(object sender, EventArgs e)
@@ -167,12 +170,12 @@ namespace PelviVan
 
             if (ForgePort.Length < 1)
             {
-                ForgePort = "80";
+                ForgePort = Preferences.Get(nameof(Settings.InteralHTTPS), true) ? "443" : "80";
             }
 
             if (ExternalPort.Length < 1)
             {
-                ExternalPort = "80";
+                ExternalPort = Preferences.Get(nameof(Settings.ExternalHTTPS), true) ? "443" : "80";
             }
 
             if (Preferences.Get(nameof(Settings.InteralHTTPS), true)==true)
@@ -223,18 +226,21 @@ namespace PelviVan
                         webRequest.Timeout = 3000;
                         webRequest.ReadWriteTimeout = 3000;
 
-                        StreamReader reader = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream());
-                        output = reader.ReadToEnd();
-                        reader.Close();
+                        using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        {
+                            output = reader.ReadToEnd();
+                        }
 
                         if (output.Length > 20)
                         {
                             _url_connect = true;
+                            _http_code = 200;
                         }
 
                         Console.WriteLine(output);
                     }
-                    catch (WebException web) when (web.Status == WebExceptionStatus.ProtocolError)
+                    catch (WebException web) when (web.Status == WebExceptionStatus.ProtocolError && (web.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         Console.WriteLine(web);
                         _url_connect = false;
@@ -297,7 +303,8 @@ namespace PelviVan
                     _http_code = 200;
                 }
             }
-            
+            client.Dispose();
+
             return Tuple.Create(_url_connect, _url_counter, _http_code, output);
         }
 

@@ -128,8 +128,8 @@ namespace PelviVan
                     AutoReconnect.IsToggled = false;
                 }
 
-                //IgnoreCert is true by default
-                if (Preferences.Get("IgnoreCert", true))
+                //IgnoreCert is false by default
+                if (Preferences.Get("IgnoreCert", false))
                 {
                     IgnoreCert.IsToggled = true;
                 }
@@ -238,7 +238,7 @@ namespace PelviVan
                 List_Activity.Height = 20;
 
                 Preferences.Set("VideoID", e.ItemIndex.ToString());
-                ((ListView)sender).SelectedItem = e;
+                ((ListView)sender).SelectedItem = e.Item;
 
                 // Identifies Actual Stream URL
                 var Connect = Tuple.Create(false, 0, 0, "");
@@ -270,7 +270,7 @@ namespace PelviVan
 
                 //Check Settings for Stretch - False (Maintain Ratio of Video) or True (Streatch)
                 //If Steatch is on, Stretch Video to Screen based on actually video and screen size. Additionally, adjust the grid box to align with the top of the player dynamically based on display constraints.
-                if (Preferences.Get("Stretch", true))
+                if (Preferences.Get("Stretch", false))
                 {
                     //Sets bottom padding to 26px in listview and mapview
                     List_BottomName.Height = 26;
@@ -295,7 +295,8 @@ namespace PelviVan
 
 
                     // Start Player with URL 
-                    List_VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new Uri(URL), ""));
+                    using (var media = new Media(_libvlc, new Uri(URL), ""))
+                        List_VideoViewSingle.MediaPlayer.Play(media);
                     Console.WriteLine(List_VideoViewSingle.Width.ToString() + List_VideoViewSingle.Height.ToString());
 
 
@@ -320,7 +321,8 @@ namespace PelviVan
                     List_VideoLoadingImage.Source = ImageURL;
 
                     // Start Player with URL
-                    List_VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new Uri(URL), ""));
+                    using (var media = new Media(_libvlc, new Uri(URL), ""))
+                        List_VideoViewSingle.MediaPlayer.Play(media);
                 }
             }
             catch (Exception ex)

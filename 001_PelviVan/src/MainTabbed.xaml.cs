@@ -77,6 +77,7 @@ namespace PelviVan
 		public MainTabbed()
 		{
 			InitializeComponent();
+			AppDomain.CurrentDomain.UnhandledException -= UnhandledExceptionTrapper;
 			AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionTrapper;
 			Core.Initialize();
 			_libvlc = new LibVLC();
@@ -86,14 +87,15 @@ namespace PelviVan
 			};
 			List_VideoViewSingle.MediaPlayer.Playing += _mediaPlayer_Playing;
 
+			Device.BeginInvokeOnMainThread(async () => {
 			try {
-				if (Preferences.Get("IgnoreCert", true)){
+				if (Preferences.Get("IgnoreCert", false)){
 					ServicePointManager.ServerCertificateValidationCallback = (e, a, b, c) => true;
 				}
 				else {
 					ServicePointManager.ServerCertificateValidationCallback = null;
 				}
-				var result = Connect_API(MainPage.inputURLs());
+				var result = await System.Threading.Tasks.Task.Run(() => Connect_API(MainPage.inputURLs()));
 				if (result.Item4.Length < 20){
 					DisplayAlert("Unable to Connect", "Currently unable to connect to internal or external address.", "OK");
 					return;
@@ -116,6 +118,7 @@ namespace PelviVan
 			catch (Exception ex){
 				RollbarLocator.RollbarInstance.AsBlockingLogger(TimeSpan.FromSeconds(2)).Error(ex);
 			}
+			});
 		}
 
 		protected override void OnAppearing()
@@ -247,14 +250,16 @@ namespace PelviVan
 							HttpWebRequest webrequest_info = (HttpWebRequest)WebRequest.Create(URL);
 							webrequest_info.Timeout = 3000;
 							webrequest_info.ReadWriteTimeout = 3000;
-							StreamReader stream_info = new StreamReader(((HttpWebResponse)webrequest_info.GetResponse()).GetResponseStream());
-							ResultText = stream_info.ReadToEnd();
-							stream_info.Close();
+							using (HttpWebResponse response_info = (HttpWebResponse)webrequest_info.GetResponse())
+							using (StreamReader stream_info = new StreamReader(response_info.GetResponseStream())){
+								ResultText = stream_info.ReadToEnd();
+							}
 							// A reply of 20 characters or fewer counts as a failure but still
 							// leaves ResultText set, with ErrNt unchanged from the previous
 							// attempt.
 							if (ResultText.Length > 20){
 								Connecting = true;   
+								ErrNt = 200;
 							}
 							Console.WriteLine(ResultText);
 						}
@@ -306,9 +311,7 @@ namespace PelviVan
 						}
 					}
 					else{
-						// Reached only after a success, so 200 is set only when a URL after the
-						// working one exists; with success on the last URL ErrNt keeps its earlier
-						// value.
+						// Reached only after a success, which has already set 200.
 						Connecting = true;
 						ErrNt = 200;
 					}
@@ -336,7 +339,7 @@ namespace PelviVan
 
 		private static int GetBitmapIdForEmbeddedResource(string imagePath)
 		{
-			var assembly = typeof(VideoView).GetTypeInfo().Assembly;
+			var assembly = typeof(MainTabbed).GetTypeInfo().Assembly;
 			var image = assembly.GetManifestResourceStream(imagePath);
 			var bitmapId = BitmapRegistry.Instance.Register(image);
 

@@ -93,7 +93,7 @@ namespace PelviVan
                 AutoReconnect.IsToggled = false;
             }
 
-            if (Preferences.Get("IgnoreCert", true))
+            if (Preferences.Get("IgnoreCert", false))
             {
                 IgnoreCert.IsToggled = true;
             }

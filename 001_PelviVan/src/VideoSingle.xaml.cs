@@ -50,8 +50,8 @@ namespace PelviVan
         public VideoSingle(int listID = 1)
         {
 
-            // Registered on every page construction, so each new VideoSingle adds one more handler
-            // and a crash is reported once per instance created.
+            // Removed first, so however many pages are made the handler is registered once.
+            AppDomain.CurrentDomain.UnhandledException -= UnhandledExceptionTrapper;
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionTrapper;
 
             InitializeComponent();
@@ -115,6 +115,10 @@ namespace PelviVan
 
                 case SwipeDirection.Left:
 
+                    // No wrap-around: a swipe past the first camera is ignored.
+                    if (listID_reloader <= 1)
+                        break;
+
                     // Pre-decrement: the value stored is the id after the change. Example: with
                     // listID_reloader 3, the field becomes 2 and "2" is stored.
                     Preferences.Set("VideoID", (--listID_reloader).ToString());
@@ -134,9 +138,6 @@ namespace PelviVan
                     string ImageURL = "";
                     string Description = "";
 
-                    // No wrap-around: past either end of the table no row matches, the strings
-                    // stay empty, and new Uri("") throws inside the main-thread callback, where
-                    // nothing catches it.
                     foreach (DataRow row in dtCams.Rows)
                     {
 
@@ -193,9 +194,10 @@ namespace PelviVan
                         // The current stream is stopped before the next Media is played, so only
                         // one stream runs at a time.
                         VideoViewSingle.MediaPlayer.Stop();
-                        if (Preferences.Get("Stretch", true))
+                        if (Preferences.Get("Stretch", false))
                         {
-                            VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo), ""));
+                            using (var media = new Media(_libvlc, new System.Uri(URLVideo), ""))
+                                VideoViewSingle.MediaPlayer.Play(media);
                             VideoViewSingle.MediaPlayer.AspectRatio = null;
                             VideoViewSingle.MediaPlayer.Scale = 0.0f;
 
@@ -203,7 +205,8 @@ namespace PelviVan
                         else
                         {
 
-                            VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo), ""));
+                            using (var media = new Media(_libvlc, new System.Uri(URLVideo), ""))
+                                VideoViewSingle.MediaPlayer.Play(media);
 
                         }
 
@@ -214,6 +217,10 @@ namespace PelviVan
                 case SwipeDirection.Right:
 
                     Console.WriteLine("Navigation.ModalStack  PopModal ===> {0}", Application.Current.MainPage.Navigation.ModalStack.Count);
+
+                    // No wrap-around: a swipe past the last camera is ignored.
+                    if (listID_reloader >= dataSet.Tables["Cameras"].Rows.Count)
+                        break;
 
                     // Pre-increment: the stored id is the value after the change. Example:
                     // listID_reloader 3 becomes 4, "4" is stored, and -1 below selects
@@ -285,9 +292,10 @@ namespace PelviVan
                         GuidText.Text = Guid2;
 
                         VideoViewSingle.MediaPlayer.Stop();
-                        if (Preferences.Get("Stretch", true))
+                        if (Preferences.Get("Stretch", false))
                         {
-                            VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo2), ""));
+                            using (var media = new Media(_libvlc, new System.Uri(URLVideo2), ""))
+                                VideoViewSingle.MediaPlayer.Play(media);
                             VideoViewSingle.MediaPlayer.AspectRatio = null;
                             VideoViewSingle.MediaPlayer.Scale = 0.0f;
 
@@ -295,7 +303,8 @@ namespace PelviVan
                         else
                         {
 
-                            VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo2), ""));
+                            using (var media = new Media(_libvlc, new System.Uri(URLVideo2), ""))
+                                VideoViewSingle.MediaPlayer.Play(media);
 
                         }
 
@@ -325,6 +334,22 @@ namespace PelviVan
         {
             base.OnAppearing();
 
+            // Shown again after OnDisappearing freed the player: make it again.
+            if (VideoViewSingle.MediaPlayer == null)
+            {
+                _libvlc = new LibVLC();
+                VideoViewSingle.MediaPlayer = new MediaPlayer(_libvlc)
+                {
+                    EnableHardwareDecoding = Preferences.Get("HardwareDecode", false)
+                };
+                VideoViewSingle.MediaPlayer.Playing += MediaPlayer_PlayEvent;
+                VideoViewSingle.MediaPlayer.EndReached += MediaPlayer_EndReached;
+                VideoViewSingle.MediaPlayer.EncounteredError += MediaPlayer_Error;
+                VideoViewSingle.MediaPlayer.Stopped += MediaPlayer_StopEvent;
+                VideoViewSingle.MediaPlayer.MediaChanged += MediaPlayer_MediaChangeEvent;
+                VideoViewSingle.MediaPlayer.Buffering += MediaPlayer_Buffering;
+            }
+
 
             ActivityLoading.IsVisible = true;
             ActivityLoading.IsRunning = true;
@@ -333,12 +358,18 @@ namespace PelviVan
             try
             {
 
-                // Connect_API blocks this UI-thread method for up to about 3 seconds per address
-                // (local first, then external) before the camera list is available.
-                Tuple<bool, int, int, string> Connection = Connect_API(inputURLs());
+                // Connect_API takes up to about 3 seconds per address (local first, then external),
+                // so it runs off the UI thread.
+                Tuple<bool, int, int, string> Connection = await System.Threading.Tasks.Task.Run(() => Connect_API(inputURLs()));
 
                 VideoLoadingImage.Source = "winklogo";
                 VideoLoadingImage.IsVisible = true;
+
+                if (!Connection.Item1)
+                {
+                    await DisplayAlert("Unable to Connect", "Currently unable to connect to internal or external address.", "OK");
+                    return;
+                }
 
                 // The server JSON is expected to hold a "Cameras" table; if it is absent, dt is
                 // null and the loop below throws into the catch, which reports to Rollbar.
@@ -384,20 +415,22 @@ namespace PelviVan
                 StatusText.Text = "Loading: " + Name + " - " + Description;
                 GuidText.Text = Guid;
 
-                // Stretch defaults to on. AspectRatio null with Scale 0 lets VLC fit the video to
+                // Stretch defaults to off. AspectRatio null with Scale 0 lets VLC fit the video to
                 // the view size.
-                if (Preferences.Get("Stretch", true))
+                if (Preferences.Get("Stretch", false))
                 {
                     VideoViewSingle.MediaPlayer.AspectRatio = null;
                     VideoViewSingle.MediaPlayer.Scale = 0.0f;
-                    VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo), ""));
+                    using (var media = new Media(_libvlc, new System.Uri(URLVideo), ""))
+                        VideoViewSingle.MediaPlayer.Play(media);
 
                     Console.WriteLine(VideoViewSingle.Width.ToString() + VideoViewSingle.Height.ToString());
                 }
                 else
                 {
 
-                    VideoViewSingle.MediaPlayer.Play(new Media(_libvlc, new System.Uri(URLVideo), ""));
+                    using (var media = new Media(_libvlc, new System.Uri(URLVideo), ""))
+                        VideoViewSingle.MediaPlayer.Play(media);
 
                 }
 
@@ -570,7 +603,7 @@ namespace PelviVan
 
         private static int GetBitmapIdForEmbeddedResource(string imagePath)
         {
-            var assembly = typeof(LibVLCSharp.Forms.Shared.VideoView).GetTypeInfo().Assembly;
+            var assembly = typeof(VideoSingle).GetTypeInfo().Assembly;
             // GetManifestResourceStream returns null when the resource name is not in the
             // assembly, so Register then receives null.
             var image = assembly.GetManifestResourceStream(imagePath);
@@ -580,11 +613,12 @@ namespace PelviVan
 
         protected override async void OnDisappearing()
         {
-            // The player is disposed and detached when the page disappears; the constructor builds
-            // the only player, so a page shown again after this has none.
+            // The player and LibVLC are disposed and detached when the page disappears; OnAppearing
+            // makes them again if the page is shown again.
             VideoViewSingle.MediaPlayer.Stop();
             VideoViewSingle.MediaPlayer.Dispose();
             VideoViewSingle.MediaPlayer = null;
+            _libvlc.Dispose();
 
             base.OnDisappearing();
         }
@@ -637,15 +671,15 @@ namespace PelviVan
             StandardURL = "";
             ExternalURL = "";
 
-            // An empty port becomes "80" even when HTTPS is selected below.
+            // An empty port becomes the default port of the scheme selected below.
             if (ForgePort.Length < 1)
             {
-                ForgePort = "80";
+                ForgePort = Preferences.Get("InteralHTTPS", true) ? "443" : "80";
             }
 
             if (ExternalPort.Length < 1)
             {
-                ExternalPort = "80";
+                ExternalPort = Preferences.Get("ExternalHTTPS", true) ? "443" : "80";
             }
 
             /////////////____________ Local ....
@@ -690,8 +724,8 @@ namespace PelviVan
         {
 
             bool FlagConnection = false;
-            // 900 is what remains when no catch ran and no later iteration set 200; for example,
-            // the first address replied but its body was 20 characters or fewer.
+            // 900 is what remains when no catch ran and no address succeeded; for example, the
+            // first address replied but its body was 20 characters or fewer.
             int StatusReturn = 900;
             int StatusCounter = 0;
             string jsonResult = "";
@@ -718,11 +752,11 @@ namespace PelviVan
                         req.Timeout = 3000;// setting is ms  
                         req.ReadWriteTimeout = 3000;// setting is ms  
 
-                        var resp = (HttpWebResponse)req.GetResponse();
-                        var sr = new StreamReader(resp.GetResponseStream());
-
-                        jsonResult = sr.ReadToEnd();
-                        sr.Close();
+                        using (var resp = (HttpWebResponse)req.GetResponse())
+                        using (var sr = new StreamReader(resp.GetResponseStream()))
+                        {
+                            jsonResult = sr.ReadToEnd();
+                        }
 
                         // A reply counts as a success only when its body is longer than 20
                         // characters; a shorter body leaves the flag false and the next address is
@@ -730,13 +764,14 @@ namespace PelviVan
                         if (jsonResult.Length > 20)
                         {
                             FlagConnection = true;
+                            StatusReturn = 200;
                         }
 
                         Console.WriteLine(jsonResult);
 
                     }
 
-                    catch (WebException ex) when (ex.Status == WebExceptionStatus.ProtocolError)
+                    catch (WebException ex) when (ex.Status == WebExceptionStatus.ProtocolError && (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         Console.WriteLine(ex);
                         FlagConnection = false;

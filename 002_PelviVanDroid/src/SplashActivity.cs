@@ -64,8 +64,8 @@ namespace PelviVan.Droid
                     Preferences.Set("FirstRun", false);
                     Preferences.Set("ImagePreview", true);
                     // The returned task is not awaited, so startup does not wait for the save to
-                    // finish.
-                    Xamarin.Forms.Application.Current.SavePropertiesAsync();    // Save the application properties
+                    // finish. On a first launch MainActivity has not made the application yet.
+                    Xamarin.Forms.Application.Current?.SavePropertiesAsync();    // Save the application properties
 
                 }
             }
@@ -106,11 +106,11 @@ namespace PelviVan.Droid
                     {
                         try
                         {
-                            // UploadValues is synchronous and sends statData as a form-encoded
-                            // POST, so OnCreate waits here until the server answers or the request
-                            // fails. This inner catch means a failed post still reaches the pause
-                            // and the main screen.
-                            byte[] response = client.UploadValues("https://stats.example/mobile/liveviewstats.php", statData);
+                            // Sends statData as a form-encoded POST; OnCreate resumes when the server
+                            // answers or the request fails, and the UI thread stays free meanwhile.
+                            // This inner catch means a failed post still reaches the pause and the
+                            // main screen.
+                            byte[] response = await client.UploadValuesTaskAsync("https://stats.example/mobile/liveviewstats.php", statData);
                             string result = System.Text.Encoding.Default.GetString(response);
                         }
                         catch (Exception e)

@@ -1,9 +1,11 @@
 // Stand-in for Xamarin.Forms' Android platform (the renderer can't be had here): a text-only
 // renderer. It sets Device.PlatformServices, shows pages the way the phone does (modal push and
 // pop with their Appearing and Disappearing, pages platform-enabled so that alerts are sent), and
-// prints each alert and each page shown, with the rows of its lists as their templates render them.
+// prints each alert and each page shown, with the rows of its lists as their templates render them
+// (again when a list is filled later).
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -76,7 +78,18 @@ namespace Xamarin.Forms.Platform.Android
                 indent += "  ";
             }
             if (element is ListView list)
+            {
                 PrintRows(list, indent);
+                // A list filled after its page is shown (its rows loaded off the main thread) is printed then.
+                ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (sender, e) =>
+                {
+                    Element owner = list;
+                    while (!(owner is Page))
+                        owner = owner.Parent;
+                    Console.WriteLine(indent.Substring(2) + "[list]" + Describe(owner));
+                    PrintRows(list, indent);
+                };
+            }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Enable(child, indent);
         }

@@ -105,10 +105,13 @@ namespace PelviVan.Tests
                 ? found
                 : ((IElementController)root).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(f => f != null);
 
-        protected static void Click(Element root, string text) => Find<Button>(root, b => b.Text == text).SendClicked();
+        /// <summary>The user's actions run on the phone's main thread, until the work they start there is done.</summary>
+        protected static void Click(Element root, string text) => Phone.Run(Find<Button>(root, b => b.Text == text).SendClicked);
 
-        protected static void Swipe(View view, SwipeDirection direction) =>
-            view.GestureRecognizers.OfType<SwipeGestureRecognizer>().First(s => s.Direction == direction).SendSwiped(view, direction);
+        protected static void Tap(ListView list, int group, int row) => Phone.Run(() => list.NotifyRowTapped(group, row));
+
+        protected static void Swipe(View view, SwipeDirection direction) => Phone.Run(() =>
+            view.GestureRecognizers.OfType<SwipeGestureRecognizer>().First(s => s.Direction == direction).SendSwiped(view, direction));
 
         /// <summary>The list's rows as its templates render them: each group's header, then its cells.</summary>
         protected static string[] Rows(ListView list)

@@ -33,7 +33,7 @@ namespace PelviVan.Tests
         }
 
         [Fact]
-        public void NothingServedAlertsProtocolErrorAndAnEmptyAddressStoresNothing()
+        public void NothingServedAlertsFileNotFoundAndAnEmptyAddressAlertsAndStoresNothing()
         {
             OpenFromTheSettingsTab(out var page);
             var address = page.FindByName<Entry>("MediaRouterAddress");
@@ -43,7 +43,7 @@ namespace PelviVan.Tests
             address.Text = "";
             Click(page, "Load Configuration File");
 
-            Assert.Equal("Protocol Error", Assert.Single(Alerts).Title);
+            Assert.Equal(new[] { "File Not Found", "Error" }, System.Linq.Enumerable.Select(Alerts, a => a.Title));
             Assert.Equal("admin", Preferences.Get("Username", "admin"));
             Assert.Same(page, Top);
         }

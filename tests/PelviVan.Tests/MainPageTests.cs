@@ -1,3 +1,4 @@
+using Launcher;
 using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -41,12 +42,12 @@ namespace PelviVan.Tests
                 Rows(page.FindByName<ListView>("lstView")));
 
             var buttons = Buttons(page);
-            buttons[2].SendClicked();
+            Phone.Run(buttons[2].SendClicked);
             Assert.Equal("Feature not yet implemeted.", Assert.Single(Alerts).Message);
-            buttons[1].SendClicked();
+            Phone.Run(buttons[1].SendClicked);
             Assert.IsType<Settings>(Top);
             Application.Current.MainPage.Navigation.PopModalAsync();
-            buttons[0].SendClicked();
+            Phone.Run(buttons[0].SendClicked);
             Assert.NotSame(page, Assert.IsType<MainPage>(Top));
         }
 
@@ -73,7 +74,7 @@ namespace PelviVan.Tests
             SeedSettings();
             var page = Open();
 
-            page.FindByName<ListView>("lstView").NotifyRowTapped(0, 2);
+            Tap(page.FindByName<ListView>("lstView"), 0, 2);
 
             var video = Assert.IsType<VideoSingle>(Top);
             Assert.Equal("3", Preferences.Get("VideoID", ""));

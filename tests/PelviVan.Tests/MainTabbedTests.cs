@@ -55,7 +55,7 @@ namespace PelviVan.Tests
             var main = Launch();
             var video = Field<VideoView>(main, "List_VideoViewSingle");
 
-            Field<ListView>(main, "lstView").NotifyRowTapped(0, 1);
+            Tap(Field<ListView>(main, "lstView"), 0, 1);
 
             Assert.EndsWith("cam=2", video.MediaPlayer.Media.Mrl);
             Assert.Equal("Loading: Cam 2", Field<Label>(main, "List_StatusText").Text);
@@ -78,7 +78,7 @@ namespace PelviVan.Tests
         {
             SeedSettings();
             var main = Launch();
-            Field<ListView>(main, "lstView").NotifyRowTapped(0, 1);
+            Tap(Field<ListView>(main, "lstView"), 0, 1);
 
             Click(main.Children[1], "Stats");
             Click(main.Children[1], "Full Screen");

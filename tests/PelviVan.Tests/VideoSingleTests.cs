@@ -12,7 +12,7 @@ namespace PelviVan.Tests
         {
             SeedSettings();
             Click(Launch().Children[2], "Save");
-            ((MainPage)Top).FindByName<ListView>("lstView").NotifyRowTapped(0, 2);
+            Tap(((MainPage)Top).FindByName<ListView>("lstView"), 0, 2);
             return Assert.IsType<VideoSingle>(Top);
         }
 

@@ -10,6 +10,7 @@ using System.Threading;
 using Forge;
 using Launcher;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PelviVan.Droid;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -87,6 +88,15 @@ namespace PelviVan.Tests
             Preferences.Set("ExternalHTTPS", false);
             Preferences.Set("IgnoreCert", true);
             Preferences.Set("UsageStats", false);
+        }
+
+        /// <summary>A setting that was never stored, as on a fresh install.</summary>
+        protected static void Unset(string key)
+        {
+            string file = Environment.GetEnvironmentVariable("PREFERENCES_FILE");
+            var values = JObject.Parse(File.ReadAllText(file));
+            values.Remove(key);
+            File.WriteAllText(file, values.ToString());
         }
 
         protected static MainTabbed Launch()

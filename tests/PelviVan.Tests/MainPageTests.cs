@@ -11,8 +11,16 @@ namespace PelviVan.Tests
         /// <summary>Save on the main screen's settings tab opens MainPage.</summary>
         static MainPage Open()
         {
-            Click(Launch().Children[2], "Save");
-            return Assert.IsType<MainPage>(Top);
+            MainPage page = null;
+            var save = Find<Button>(Launch().Children[2], b => b.Text == "Save");
+            Phone.Run(() =>
+            {
+                save.SendClicked();
+                // The main thread goes on while the Forge answers: the page shows before its list is filled.
+                page = Assert.IsType<MainPage>(Top);
+                Assert.Null(page.FindByName<ListView>("lstView").ItemsSource);
+            });
+            return page;
         }
 
         static Button[] Buttons(MainPage page) => page.FindByName<ListView>("lstView").Parent.LogicalChildren

@@ -35,11 +35,12 @@ namespace PelviVan.Tests
             SeedSettings(FreePort());
             Preferences.Set("ExternalPort", HttpsPort.ToString());
             Preferences.Set("ExternalHTTPS", true);
-            Preferences.Set("IgnoreCert", false);
+            Unset("IgnoreCert");
 
-            Launch();
+            var main = Launch();
 
             Assert.Equal("Unable to Connect", Assert.Single(Alerts).Title);
+            Assert.False(Field<Switch>(main, "IgnoreCert").IsToggled);
 
             Alerts.Clear();
             Preferences.Set("IgnoreCert", true);

@@ -1,3 +1,4 @@
+using Launcher;
 using LibVLCSharp.Forms.Shared;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,12 +13,18 @@ namespace PelviVan.Tests
         {
             SeedSettings();
             Click(Launch().Children[2], "Save");
-            Tap(((MainPage)Top).FindByName<ListView>("lstView"), 0, 2);
+            var list = ((MainPage)Top).FindByName<ListView>("lstView");
+            Phone.Run(() =>
+            {
+                list.NotifyRowTapped(0, 2);
+                // The main thread goes on while the Forge answers: nothing plays yet.
+                Assert.Null(Assert.IsType<VideoSingle>(Top).FindByName<VideoView>("VideoViewSingle").MediaPlayer.Media);
+            });
             return Assert.IsType<VideoSingle>(Top);
         }
 
         [Fact]
-        public void PlaysTheChosenCameraAndSwipesMoveOneCameraAtATime()
+        public void PlaysTheChosenCameraAndSwipesMoveOneCameraAtATimeUpToTheLast()
         {
             var page = OpenOnTheThirdCamera();
             var video = page.FindByName<VideoView>("VideoViewSingle");
@@ -28,7 +35,7 @@ namespace PelviVan.Tests
             Assert.Equal("guid-3", page.FindByName<Label>("GuidText").Text);
             WaitFor(() => !status.IsVisible);
 
-            foreach (var (direction, camera) in new[] { (SwipeDirection.Left, "2"), (SwipeDirection.Right, "3"), (SwipeDirection.Right, "4") })
+            foreach (var (direction, camera) in new[] { (SwipeDirection.Left, "2"), (SwipeDirection.Right, "3"), (SwipeDirection.Right, "4"), (SwipeDirection.Right, "4") })
             {
                 Swipe(video, direction);
                 Assert.EndsWith("cam=" + camera, video.MediaPlayer.Media.Mrl);
@@ -45,7 +52,7 @@ namespace PelviVan.Tests
         }
 
         [Fact]
-        public void ButtonsAlertAndGoFullScreenAndLeavingFreesThePlayer()
+        public void ButtonsAlertAndGoFullScreenShownAgainItPlaysAndLeavingFreesThePlayer()
         {
             var page = OpenOnTheThirdCamera();
 
@@ -56,6 +63,10 @@ namespace PelviVan.Tests
             Assert.Equal(new[] { "Snapshot", "2x2 Grid" }, System.Linq.Enumerable.Select(Alerts, a => a.Title));
             Assert.All(Alerts, a => Assert.Equal("Next update...", a.Message));
             Assert.False(NavigationPage.GetHasNavigationBar(page));
+
+            Phone.Run(() => page.Navigation.PushModalAsync(new ContentPage()));
+            Phone.Run(() => page.Navigation.PopModalAsync());
+            Assert.EndsWith("cam=3", page.FindByName<VideoView>("VideoViewSingle").MediaPlayer.Media.Mrl);
 
             Application.Current.MainPage.Navigation.PopModalAsync();
 

@@ -25,7 +25,7 @@ namespace PelviVan
         }
 
         // load configuration from the media router.
-        void LoadConfig_Clicked(object sender, EventArgs args)
+        async void LoadConfig_Clicked(object sender, EventArgs args)
         {
             RemoteCertificateValidationCallback certCallback = null;
             if (Preferences.Get("IgnoreCert", false))
@@ -42,7 +42,7 @@ namespace PelviVan
 					string wcstring = "https://" + mrurl;
                     HttpWebRequest request = WebRequest.CreateHttp(wcstring);
                     request.ServerCertificateValidationCallback = certCallback;
-                    using (WebResponse response = request.GetResponse())
+                    using (WebResponse response = await request.GetResponseAsync())
                     using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                     {
                         var json = reader.ReadToEnd();

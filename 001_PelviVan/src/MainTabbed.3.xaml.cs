@@ -242,7 +242,7 @@ namespace PelviVan
 
                 // Identifies Actual Stream URL
                 var Connect = Tuple.Create(false, 0, 0, "");
-                dataSet = JsonConvert.DeserializeObject<DataSet>(Connect_API(MainPage.inputURLs()).Item4);
+                dataSet = JsonConvert.DeserializeObject<DataSet>((await System.Threading.Tasks.Task.Run(() => Connect_API(MainPage.inputURLs()))).Item4);
 
                 DataTable dtTable = dataSet.Tables["Cameras"];
                 int count = 1;

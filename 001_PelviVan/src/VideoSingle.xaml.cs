@@ -362,6 +362,10 @@ namespace PelviVan
                 // so it runs off the UI thread.
                 Tuple<bool, int, int, string> Connection = await System.Threading.Tasks.Task.Run(() => Connect_API(inputURLs()));
 
+                // The page may have gone, freeing its player, while the Forge answered.
+                if (VideoViewSingle.MediaPlayer == null)
+                    return;
+
                 VideoLoadingImage.Source = "winklogo";
                 VideoLoadingImage.IsVisible = true;
 

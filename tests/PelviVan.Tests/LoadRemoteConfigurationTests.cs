@@ -1,3 +1,4 @@
+using Launcher;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -19,9 +20,15 @@ namespace PelviVan.Tests
         public void StoresTheServedSettingsClosesAndTheTabShowsThem()
         {
             var main = OpenFromTheSettingsTab(out var page);
+            var shown = page;
 
             page.FindByName<Entry>("MediaRouterAddress").Text = "127.0.0.1:" + HttpsPort;
-            Click(page, "Load Configuration File");
+            Phone.Run(() =>
+            {
+                Find<Button>(shown, b => b.Text == "Load Configuration File").SendClicked();
+                // The main thread goes on while the Forge answers: the page is still open.
+                Assert.Same(shown, Top);
+            });
 
             Assert.Equal("8080", Preferences.Get("ForgePort", ""));
             Assert.Equal("operator", Preferences.Get("Username", ""));

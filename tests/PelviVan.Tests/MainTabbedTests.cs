@@ -1,4 +1,5 @@
 using System.Linq;
+using Launcher;
 using LibVLCSharp.Forms.Shared;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -56,7 +57,12 @@ namespace PelviVan.Tests
             var main = Launch();
             var video = Field<VideoView>(main, "List_VideoViewSingle");
 
-            Tap(Field<ListView>(main, "lstView"), 0, 1);
+            Phone.Run(() =>
+            {
+                Field<ListView>(main, "lstView").NotifyRowTapped(0, 1);
+                // The main thread goes on while the Forge answers: nothing plays yet.
+                Assert.Null(video.MediaPlayer.Media);
+            });
 
             Assert.EndsWith("cam=2", video.MediaPlayer.Media.Mrl);
             Assert.Equal("Loading: Cam 2", Field<Label>(main, "List_StatusText").Text);

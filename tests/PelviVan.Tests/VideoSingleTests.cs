@@ -1,4 +1,5 @@
 using Launcher;
+using System;
 using LibVLCSharp.Forms.Shared;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,18 +10,21 @@ namespace PelviVan.Tests
     public class VideoSingleTests : AppTest
     {
         /// <summary>Save on the main screen's settings tab opens MainPage; a tap on the third camera opens VideoSingle.</summary>
-        static VideoSingle OpenOnTheThirdCamera()
+        static VideoSingle OpenOnTheThirdCamera(Action whileTheForgeAnswers = null)
         {
             SeedSettings();
             Click(Launch().Children[2], "Save");
             var list = ((MainPage)Top).FindByName<ListView>("lstView");
+            VideoSingle page = null;
             Phone.Run(() =>
             {
                 list.NotifyRowTapped(0, 2);
+                page = Assert.IsType<VideoSingle>(Top);
                 // The main thread goes on while the Forge answers: nothing plays yet.
-                Assert.Null(Assert.IsType<VideoSingle>(Top).FindByName<VideoView>("VideoViewSingle").MediaPlayer.Media);
+                Assert.Null(page.FindByName<VideoView>("VideoViewSingle").MediaPlayer.Media);
+                whileTheForgeAnswers?.Invoke();
             });
-            return Assert.IsType<VideoSingle>(Top);
+            return page;
         }
 
         [Fact]
@@ -69,6 +73,15 @@ namespace PelviVan.Tests
             Assert.EndsWith("cam=3", page.FindByName<VideoView>("VideoViewSingle").MediaPlayer.Media.Mrl);
 
             Application.Current.MainPage.Navigation.PopModalAsync();
+
+            Assert.IsType<MainPage>(Top);
+            Assert.Null(page.FindByName<VideoView>("VideoViewSingle").MediaPlayer);
+        }
+
+        [Fact]
+        public void GoingBackWhileTheForgeAnswersFreesThePlayerAndPlaysNothing()
+        {
+            var page = OpenOnTheThirdCamera(() => Application.Current.MainPage.Navigation.PopModalAsync());
 
             Assert.IsType<MainPage>(Top);
             Assert.Null(page.FindByName<VideoView>("VideoViewSingle").MediaPlayer);

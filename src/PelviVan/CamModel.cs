@@ -1,10 +1,12 @@
-using System.Collections.ObjectModel;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
-using Xamarin.Essentials;
+using Xamarin.Forms;
+
 namespace PelviVan
 {
-    public class CamModelx
+    /// <summary>
+    /// Plain properties without change notification, so edits after display don't refresh bound
+    /// views.
+    /// </summary>
+    public class CamModel
     {
         public string Name { get; set; }
         public string Comment { get; set; }
@@ -12,11 +14,7 @@ namespace PelviVan
         public string Image { get; set; }
         public string GUID { get; set; }
         public string URL { get; set; }
-    }
+        
 
-    public class GroupedCamModelx : ObservableCollection<CamModelx>
-    {
-        public string LongName { get; set; }
-        public string ShortName { get; set; }
     }
 }

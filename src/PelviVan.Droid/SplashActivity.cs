@@ -83,24 +83,15 @@ namespace PelviVan.Droid
                 // Send device info - helps troubleshoot app crashes
                 if (Preferences.Get("UsageStats", true) == true)
                 {
-                    // Device Info
-                    string model = DeviceInfo.Model;
-                    string manufacturer = DeviceInfo.Manufacturer;
-                    string deviceName = DeviceInfo.Name;
-                    string version = DeviceInfo.VersionString;
-                    DevicePlatform platform = DeviceInfo.Platform;
-                    DeviceIdiom idiom = DeviceInfo.Idiom;
-                    DeviceType deviceType = DeviceInfo.DeviceType;
-
-                    // Each key becomes a form field name in the posted body.
+                    // Device Info; each key becomes a form field name in the posted body.
                     NameValueCollection statData = new NameValueCollection();
-                    statData["Model"] = model;
-                    statData["Manufacturer"] = manufacturer;
-                    statData["DeviceName"] = deviceName;
-                    statData["Version"] = version;
-                    statData["Platform"] = platform.ToString();
-                    statData["Idiom"] = idiom.ToString();
-                    statData["DeviceType"] = deviceType.ToString();
+                    statData["Model"] = DeviceInfo.Model;
+                    statData["Manufacturer"] = DeviceInfo.Manufacturer;
+                    statData["DeviceName"] = DeviceInfo.Name;
+                    statData["Version"] = DeviceInfo.VersionString;
+                    statData["Platform"] = DeviceInfo.Platform.ToString();
+                    statData["Idiom"] = DeviceInfo.Idiom.ToString();
+                    statData["DeviceType"] = DeviceInfo.DeviceType.ToString();
 
                     using (WebClient client = new WebClient())
                     {
@@ -110,8 +101,7 @@ namespace PelviVan.Droid
                             // answers or the request fails, and the UI thread stays free meanwhile.
                             // This inner catch means a failed post still reaches the pause and the
                             // main screen.
-                            byte[] response = await client.UploadValuesTaskAsync("https://stats.example/mobile/liveviewstats.php", statData);
-                            string result = System.Text.Encoding.Default.GetString(response);
+                            await client.UploadValuesTaskAsync("https://stats.example/mobile/liveviewstats.php", statData);
                         }
                         catch (Exception e)
                         {

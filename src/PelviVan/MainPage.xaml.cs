@@ -39,13 +39,10 @@ namespace PelviVan
             }
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var result = Tuple.Create(false, 0, 0, "");
-
                 try
                 {
 
                     Dictionary<string, string> nameList = new Dictionary<string, string>();
-                    List<string> names = new List<string>();
 
 
                     bool ignorecert = Preferences.Get(nameof(Settings.IgnoreCert), false);
@@ -59,7 +56,7 @@ namespace PelviVan
                         ServicePointManager.ServerCertificateValidationCallback = null;
                     }
 
-                    result = await System.Threading.Tasks.Task.Run(() => Connect_API(inputURLs()));
+                    var result = await System.Threading.Tasks.Task.Run(() => Connect_API(inputURLs()));
 
                     if (result.Item4.Length < 20)
                     {
@@ -124,7 +121,6 @@ namespace PelviVan
         
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var item = e.SelectedItem;
         }
 
         private async void ListClicked(object sender, EventArgs e)
@@ -209,8 +205,6 @@ namespace PelviVan
 
             string output = "";
 
-            WebClient client = new WebClient();
-
             foreach (var url in URLs)
             {
                 _url_counter = _url_counter + 1;
@@ -222,11 +216,11 @@ namespace PelviVan
                 {
                     try
                     {
-                        HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+                        HttpWebRequest webRequest = WebRequest.CreateHttp(url);
                         webRequest.Timeout = 3000;
                         webRequest.ReadWriteTimeout = 3000;
 
-                        using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                        using (WebResponse response = webRequest.GetResponse())
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         {
                             output = reader.ReadToEnd();
@@ -282,9 +276,8 @@ namespace PelviVan
                         _url_connect = false;
                         _http_code = 403;
                     }
-                    catch (WebException web)
+                    catch (WebException)
                     {
-                        WebExceptionStatus status = web.Status;
                         _url_connect = false;
                         _http_code = 9;
                     }
@@ -303,7 +296,6 @@ namespace PelviVan
                     _http_code = 200;
                 }
             }
-            client.Dispose();
 
             return Tuple.Create(_url_connect, _url_counter, _http_code, output);
         }

@@ -241,7 +241,6 @@ namespace PelviVan
                 ((ListView)sender).SelectedItem = e.Item;
 
                 // Identifies Actual Stream URL
-                var Connect = Tuple.Create(false, 0, 0, "");
                 dataSet = JsonConvert.DeserializeObject<DataSet>((await System.Threading.Tasks.Task.Run(() => Connect_API(MainPage.inputURLs()))).Item4);
 
                 DataTable dtTable = dataSet.Tables["Cameras"];

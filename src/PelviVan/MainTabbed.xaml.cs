@@ -234,11 +234,10 @@ namespace PelviVan
 		/// </summary>
 		static Tuple<Boolean, int, int, string> Connect_API(string[] URLs){
 			Boolean Connecting = false;
-			int ErrNt = 900;
+			int HttpCode = 900;
 			int Counter = 0;
 			string ResultText = "";
 			try {
-				WebClient client_test = new WebClient();
 				foreach (string URL in URLs){
 					Counter += 1;
 					Console.WriteLine("Trying URL: " + URL);
@@ -247,80 +246,79 @@ namespace PelviVan
 					// equals URLs.Length, not the index of the working URL.
 					if (!Connecting){
 						try{
-							HttpWebRequest webrequest_info = (HttpWebRequest)WebRequest.Create(URL);
+							HttpWebRequest webrequest_info = WebRequest.CreateHttp(URL);
 							webrequest_info.Timeout = 3000;
 							webrequest_info.ReadWriteTimeout = 3000;
-							using (HttpWebResponse response_info = (HttpWebResponse)webrequest_info.GetResponse())
+							using (WebResponse response_info = webrequest_info.GetResponse())
 							using (StreamReader stream_info = new StreamReader(response_info.GetResponseStream())){
 								ResultText = stream_info.ReadToEnd();
 							}
 							// A reply of 20 characters or fewer counts as a failure but still
-							// leaves ResultText set, with ErrNt unchanged from the previous
+							// leaves ResultText set, with HttpCode unchanged from the previous
 							// attempt.
 							if (ResultText.Length > 20){
 								Connecting = true;   
-								ErrNt = 200;
+								HttpCode = 200;
 							}
 							Console.WriteLine(ResultText);
 						}
 						catch (WebException WebEx) when (WebEx.Status == WebExceptionStatus.ProtocolError && (WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 401;
+							HttpCode = 401;
 						}
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 404;
+							HttpCode = 404;
 						}
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.InternalServerError){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 500;
+							HttpCode = 500;
 						} 
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.GatewayTimeout){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 504;
+							HttpCode = 504;
 						}
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.BadRequest){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 400;
+							HttpCode = 400;
 						}
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.ServiceUnavailable){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 503;
+							HttpCode = 503;
 						}
 						catch (WebException WebEx) when ((WebEx.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Forbidden){
 							Console.WriteLine(WebEx);
 							Connecting = false;
-							ErrNt = 403;
+							HttpCode = 403;
 						}
-						catch (WebException WebEx){
-							var statusCode = WebEx.Status;
+						catch (WebException){
 							Connecting = false;
-							ErrNt = 9;
+							HttpCode = 9;
 						}
 						catch (Exception ex){
 							Console.WriteLine(ex);
 							RollbarLocator.RollbarInstance.AsBlockingLogger(TimeSpan.FromSeconds(2)).Error(ex);
 							Connecting = false;
-							ErrNt = 966;
+							HttpCode = 966;
 						}
 					}
 					else{
 						// Reached only after a success, which has already set 200.
 						Connecting = true;
-						ErrNt = 200;
+						HttpCode = 200;
 					}
 				}
 			}
 			catch (Exception ex){
 				RollbarLocator.RollbarInstance.AsBlockingLogger(TimeSpan.FromSeconds(2)).Error(ex);
 			}
-			return Tuple.Create(Connecting, Counter, ErrNt,ResultText);
+			return Tuple.Create(Connecting, Counter, HttpCode,ResultText);
 		}
 
 		private static SymbolStyle CreateBitmapStyle()

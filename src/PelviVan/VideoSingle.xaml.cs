@@ -11,7 +11,7 @@ using System.Net;
 using System.IO;
 using System.Data;
 
-// Newtownsoft
+// Newtonsoft
 using Newtonsoft.Json;
 
 // VLC
@@ -594,11 +594,11 @@ namespace PelviVan
         /// </summary>
         static SymbolStyle CreateBitmapStyle()
         {
-            var strmImg = GetBitmapIdForEmbeddedResource("Mapsui.Samples.Common.Images.home.png");
+            var bitmapId = GetBitmapIdForEmbeddedResource("Mapsui.Samples.Common.Images.home.png");
             var viewportFeatureLabelBitmapHeight = 176;
             return new SymbolStyle
             {
-                BitmapId = strmImg,
+                BitmapId = bitmapId,
                 SymbolScale = 0.2,
                 SymbolOffset = new Offset(0, viewportFeatureLabelBitmapHeight * 0.5)
                 
@@ -713,9 +713,7 @@ namespace PelviVan
             }
 
 
-            string[] returnString = { StandardURL, ExternalURL };
-
-            return returnString;
+            return new string[] { StandardURL, ExternalURL };
 
         }
 
@@ -750,13 +748,13 @@ namespace PelviVan
 
 
 
-                        var req = (HttpWebRequest)WebRequest.Create(@CloudURL);
+                        var req = WebRequest.CreateHttp(CloudURL);
                         // Both timeouts are 3000 ms, so one failing address costs about 3 seconds,
                         // or 6 seconds for both.
                         req.Timeout = 3000;// setting is ms  
                         req.ReadWriteTimeout = 3000;// setting is ms  
 
-                        using (var resp = (HttpWebResponse)req.GetResponse())
+                        using (var resp = req.GetResponse())
                         using (var sr = new StreamReader(resp.GetResponseStream()))
                         {
                             jsonResult = sr.ReadToEnd();
